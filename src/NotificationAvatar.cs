@@ -76,7 +76,7 @@ internal static class NotificationAvatar
         using var bitmap = new Bitmap(192, 192);
         using var graphics = Graphics.FromImage(bitmap);
         graphics.SmoothingMode = SmoothingMode.AntiAlias;
-        graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+        graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
         // The 176-pixel face at offset 4 leaves room for the 71-pixel badge at 121..192, which
         // overlaps the lower right of the circle.
         var face = new Rectangle(4, 4, 176, 176);
